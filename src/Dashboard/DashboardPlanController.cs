@@ -1,10 +1,10 @@
-using GartazaCard_DTO.CommonDto;
-using GartazaCard_DTO.Plan;
-using GartazaCard_DTO.Product;
-using GartazaCard_DTO.Users;
-using GartazaCard_Repositories.Plan;
-using GartazaCard_Repositories.Product;
-using GartazaCard_SharedKernal.Enum;
+using ObroVo_DTO.CommonDto;
+using ObroVo_DTO.Plan;
+using ObroVo_DTO.Product;
+using ObroVo_DTO.Users;
+using ObroVo_Repositories.Plan;
+using ObroVo_Repositories.Product;
+using ObroVo_SharedKernal.Enum;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;
 using Microsoft.IdentityModel.Tokens;

@@ -1,7 +1,7 @@
-using GartazaCard_DTO.CommonDto;
-using GartazaCard_DTO.Product;
-using GartazaCard_Repositories.Product;
-using GartazaCard_SharedKernal.Enum;
+using ObroVo_DTO.CommonDto;
+using ObroVo_DTO.Product;
+using ObroVo_Repositories.Product;
+using ObroVo_SharedKernal.Enum;
 using Microsoft.AspNetCore.Mvc;
 namespace SelviVo.Controllers.Dashboard
 {

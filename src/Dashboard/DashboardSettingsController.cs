@@ -1,6 +1,6 @@
-using GartazaCard_DTO.CommonDto;
-using GartazaCard_DTO.Settings;
-using GartazaCard_Repositories.Settings;
+using ObroVo_DTO.CommonDto;
+using ObroVo_DTO.Settings;
+using ObroVo_Repositories.Settings;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 namespace SelviVo.Controllers.Dashboard

@@ -1,9 +1,9 @@
-using GartazaCard_DTO.Auth;
-using GartazaCard_DTO.CommonDto;
-using GartazaCard_DTO.Users;
-using GartazaCard_Repositories.Authentication;
-using GartazaCard_Repositories.Users;
-using GartazaCard_SharedKernal.Enum;
+using ObroVo_DTO.Auth;
+using ObroVo_DTO.CommonDto;
+using ObroVo_DTO.Users;
+using ObroVo_Repositories.Authentication;
+using ObroVo_Repositories.Users;
+using ObroVo_SharedKernal.Enum;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 namespace SelviVo.Controllers.Dashboard

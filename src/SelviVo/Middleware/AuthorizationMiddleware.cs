@@ -1,8 +1,8 @@
-using GartazaCard_Repositories.Authentication;
-using GartazaCard_Repositories.Permission;
-using GartazaCard_SharedKernal.Enum;
-using GartazaCard_SharedKernal.Exceptions;
-using GartazaCard_SharedKernal.Resource;
+using ObroVo_Repositories.Authentication;
+using ObroVo_Repositories.Permission;
+using ObroVo_SharedKernal.Enum;
+using ObroVo_SharedKernal.Exceptions;
+using ObroVo_SharedKernal.Resource;
 using Microsoft.Extensions.Localization;
 using System.Security.Claims;
 
@@ -144,7 +144,7 @@ namespace SelviVo.Middleware
                         // An employee may hold several roles; each permission is the OR of them
                         // all. Example: one role with HasOrder and another with HasPlan grants
                         // both areas. No roles leaves every flag false.
-                        var roleDto = new GartazaCard_DTO.Permission.RoleDto();
+                        var roleDto = new ObroVo_DTO.Permission.RoleDto();
                         var response = await PermissionRepo.GetEmployeeRoleAsync(userId);
                         foreach (var item in response.Data!)
                         {

@@ -1,9 +1,9 @@
 using System.Net.Mime;
-using GartazaCard_DTO.CommonDto;
-using GartazaCard_SharedKernal.Enum;
-using GartazaCard_SharedKernal.Exceptions;
-using GartazaCard_SharedKernal.Helper;
-using GartazaCard_SharedKernal.Resource;
+using ObroVo_DTO.CommonDto;
+using ObroVo_SharedKernal.Enum;
+using ObroVo_SharedKernal.Exceptions;
+using ObroVo_SharedKernal.Helper;
+using ObroVo_SharedKernal.Resource;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Localization;
 using MySqlConnector;
@@ -24,7 +24,7 @@ public class ErrorHandlerMiddleware : IMiddleware
 
     public ErrorHandlerMiddleware(IConfiguration configuration, IStringLocalizer<SharedResource> sharedLocalizer, Microsoft.Extensions.Caching.Memory.IMemoryCache memoryCache)
     {
-        botClient = new TelegramBotClient(configuration.GetSection("ExceptionBotToken").Value!);
+        botClient = new TelegramBotClient(new TelegramBotClientOptions(configuration.GetSection("ExceptionBotToken").Value!, configuration.GetSection("ExceptionBotUrl").Value));
         this.sharedLocalizer = sharedLocalizer;
         this.memoryCache = memoryCache;
     }
@@ -101,15 +101,14 @@ public class ErrorHandlerMiddleware : IMiddleware
                     objectValue =memoryCache.Get(error.Message);
                     if (objectValue == null)
                     {
-                        // The entry is stored with no expiry and is not renewed after a later
-                        // send. Once more than 3 minutes have passed, every repeat of the message
-                        // is sent again.
+                        // The entry is stored with no expiry and is renewed after each later
+                        // send, so a repeat of the message is sent at most once in 3 minutes.
                         memoryCache.Set(error.Message, DateTime.UtcNow);
                         // A Telegram failure is swallowed so the client still gets its error
                         // response.
                         try
                         {
-                            await botClient.SendTextMessageAsync(myChatId,
+                            await botClient.SendMessage(myChatId,
                                 errorMessage);
                         }
                         catch (Exception)
@@ -127,8 +126,9 @@ public class ErrorHandlerMiddleware : IMiddleware
                         var dictionaryValue = DateTime.Parse(objectValue.ToString()!);
                         if ((DateTime.UtcNow - dictionaryValue).TotalMinutes > 3)
                         {
-                            await botClient.SendTextMessageAsync(myChatId,
+                            await botClient.SendMessage(myChatId,
                                     errorMessage);
+                            memoryCache.Set(error.Message, DateTime.UtcNow);
                         }
                     }
                     catch (Exception)
@@ -161,7 +161,7 @@ public class ErrorHandlerMiddleware : IMiddleware
                     {
                         // The summary is sent on every unexpected error; only the curl message
                         // below is throttled.
-                        await botClient.SendTextMessageAsync(myChatId,
+                        await botClient.SendMessage(myChatId,
                             result1);
                     }
                     catch (Exception)
@@ -179,7 +179,7 @@ public class ErrorHandlerMiddleware : IMiddleware
                         if (objectValue == null)
                         {
                             memoryCache.Set(error.Message, DateTime.UtcNow);
-                            await botClient.SendTextMessageAsync(myChatId,
+                            await botClient.SendMessage(myChatId,
                                 generateCurl);
                             break;
                         }
@@ -187,7 +187,8 @@ public class ErrorHandlerMiddleware : IMiddleware
                         var dictionaryValue = DateTime.Parse(objectValue.ToString()!);
                         if ((DateTime.UtcNow - dictionaryValue).TotalMinutes > 3)
                         {
-                            await botClient.SendTextMessageAsync(myChatId, generateCurl);
+                            await botClient.SendMessage(myChatId, generateCurl);
+                            memoryCache.Set(error.Message, DateTime.UtcNow);
                         }
                     }
                     catch (Exception)

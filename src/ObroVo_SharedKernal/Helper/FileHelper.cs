@@ -1,0 +1,15 @@
+namespace ObroVo_SharedKernal.Helper;
+
+public static class FileHelper
+{
+    /// <summary>Saves an upload under wwwroot/Files and returns its URL path.</summary>
+    public static async Task<string> SaveFileAsync(this IFormFile file, string webRootPath)
+    {
+        var name = Guid.NewGuid() + Path.GetExtension(file.FileName);
+        var folder = Path.Combine(webRootPath, "Files");
+        Directory.CreateDirectory(folder);
+        await using var stream = File.Create(Path.Combine(folder, name));
+        await file.CopyToAsync(stream);
+        return "/Files/" + name;
+    }
+}

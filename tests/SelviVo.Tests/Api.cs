@@ -1,0 +1,91 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using ObroVo_Models;
+using ObroVo_SharedKernal.Enum;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SelviVo.Tests;
+
+[CollectionDefinition("api")]
+public class ApiCollection : ICollectionFixture<Api>;
+
+/// <summary>The API on a fresh test database of the local MariaDB, with stubs/outside.py running beside it.</summary>
+public class Api
+{
+    public const string Password = "Secret#123";
+    private static readonly string StubDir = Environment.GetEnvironmentVariable("STUB_DIR") ?? "/tmp/selvivo-stubs";
+    private readonly WebApplicationFactory<Program> factory;
+
+    public Api()
+    {
+        Environment.SetEnvironmentVariable("ConnectionStrings__Default", "Server=localhost;Port=3306;Database=selvivo_test;User=selvivo;Password=selvivo");
+        factory = new WebApplicationFactory<Program>();
+        Db(db => db.Database.EnsureDeleted());
+        Db(db => db.Database.EnsureCreated());
+    }
+
+    public HttpClient Client(string? token = null)
+    {
+        var client = factory.CreateClient();
+        if (token != null) client.DefaultRequestHeaders.Authorization = new("Bearer", token);
+        return client;
+    }
+
+    public T Db<T>(Func<AppDbContext, T> action)
+    {
+        using var scope = factory.Services.CreateScope();
+        return action(scope.ServiceProvider.GetRequiredService<AppDbContext>());
+    }
+
+    public static string NewEmail() => $"{Guid.NewGuid():N}@test.local";
+
+    public static MultipartFormDataContent Form(params (string Key, string Value)[] fields)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var (key, value) in fields) form.Add(new StringContent(value), key);
+        return form;
+    }
+
+    /// <summary>Signs a client up through the API and returns its e-mail.</summary>
+    public async Task<string> SignUpAsync(UserRoleType type = UserRoleType.NormalUser)
+    {
+        var email = NewEmail();
+        var name = type == UserRoleType.Company ? "CompanyName" : "FullName";
+        var response = await Client().PostAsync($"/api/Authentication/SignUp{type}", Form(("Email", email), ("Password", Password), (name, "Client " + email), ("PhoneNumber", "555")));
+        response.EnsureSuccessStatusCode();
+        return email;
+    }
+
+    /// <summary>A confirmed client in the given status, logged in: its id, e-mail and token.</summary>
+    public async Task<(Guid Id, string Email, string Token)> LoggedInClientAsync(AccountStatus status = AccountStatus.Accepted, UserRoleType type = UserRoleType.NormalUser)
+    {
+        var email = await SignUpAsync(type);
+        var id = Db(db =>
+        {
+            var user = db.Users.Single(u => u.Email == email);
+            user.EmailConfirmed = true;
+            user.AccountStatus = status;
+            db.SaveChanges();
+            return user.Id;
+        });
+        var login = await Client().PostAsJsonAsync("/api/Authentication/LogInUser", new { email, password = Password });
+        return (id, email, (await Json(login)).GetProperty("token").GetString()!);
+    }
+
+    public static async Task<JsonElement> Json(HttpResponseMessage response)
+    {
+        Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        return await response.Content.ReadFromJsonAsync<JsonElement>();
+    }
+
+    /// <summary>The body of the newest mail the SMTP stand-in received for this address.</summary>
+    public static string LastMail(string to) =>
+        Directory.GetFiles(Path.Combine(StubDir, "mail")).Order().Select(File.ReadAllText)
+            .Last(text => text.StartsWith($"To: {to}\n")).Split("\n\n", 2)[1].Trim();
+
+    public static string TelegramLog() => File.ReadAllText(Path.Combine(StubDir, "telegram.log"));
+}
