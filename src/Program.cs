@@ -1,7 +1,10 @@
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Identity;
 using ObroVo_Repositories.Authentication;
+using ObroVo_Repositories.Category;
+using ObroVo_Repositories.Notification;
 using ObroVo_Repositories.Permission;
+using ObroVo_Repositories.Product;
 using ObroVo_Repositories.Settings;
 using ObroVo_Repositories.Users;
 using SelviVo.Middleware;
@@ -25,6 +28,9 @@ builder.Services.AddSingleton<AuthorizationMiddleware>();
 
 builder.Services.AddScoped<IAuthenticationRepository, AuthenticationRepository>();
 builder.Services.AddScoped<IPermissionRepo, PermissionRepo>();
+builder.Services.AddScoped<ICategoryRepository, CategoryRepository>();
+builder.Services.AddScoped<IProductRepository, ProductRepository>();
+builder.Services.AddScoped<INotificationRepo, NotificationRepo>();
 builder.Services.AddScoped<IUserRepository, UserRepository>();
 builder.Services.AddScoped<ISettingsRepo, SettingsRepo>();
 

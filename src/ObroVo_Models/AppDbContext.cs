@@ -22,7 +22,7 @@ public class AppDbContext(DbContextOptions<AppDbContext> options) : IdentityUser
     {
         base.OnModelCreating(builder);
         builder.Entity<User>().HasMany(u => u.Roles).WithMany();
-        builder.Entity<User>().HasMany(u => u.Favorites).WithMany();
+        builder.Entity<User>().HasMany(u => u.Favorites).WithMany(p => p.FavoredBy);
         builder.Entity<User>().HasOne(u => u.Plan).WithMany(p => p.Users).OnDelete(DeleteBehavior.SetNull);
     }
 }

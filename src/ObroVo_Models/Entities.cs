@@ -67,6 +67,7 @@ public class Product
     public DateTime CreationDate { get; set; } = DateTime.UtcNow;
     public List<ProductExpireDate> ExpireDates { get; set; } = [];
     public List<PlanProduct> PlanProducts { get; set; } = [];
+    public List<User> FavoredBy { get; set; } = [];
 }
 
 /// <summary>A stock batch of a product's codes that expire on one date.</summary>

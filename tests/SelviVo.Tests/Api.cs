@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using ObroVo_Models;
 using ObroVo_SharedKernal.Enum;
+using ObroVo_SharedKernal.Helper;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -19,6 +20,7 @@ public class Api
     public const string Password = "Secret#123";
     private static readonly string StubDir = Environment.GetEnvironmentVariable("STUB_DIR") ?? "/tmp/selvivo-stubs";
     private readonly WebApplicationFactory<Program> factory;
+    private Task<string>? adminToken;
 
     public Api()
     {
@@ -76,11 +78,32 @@ public class Api
         return (id, email, (await Json(login)).GetProperty("token").GetString()!);
     }
 
+    /// <summary>The super admin's token; the first call signs it up.</summary>
+    public Task<string> AdminTokenAsync() => adminToken ??= SignUpAdminAsync();
+
+    private async Task<string> SignUpAdminAsync()
+    {
+        var email = NewEmail();
+        (await Client().PostAsJsonAsync("/api/Authentication/SignUpSuperAdmin", new { email, password = Password, fullName = "Admin" })).EnsureSuccessStatusCode();
+        return await StaffTokenAsync(email);
+    }
+
+    public async Task<HttpClient> AdminAsync() => Client(await AdminTokenAsync());
+
+    public async Task<string> StaffTokenAsync(string email) =>
+        (await Json(await Client().GetAsync($"/api/DashboardEmployee/SignIn?email={email}&password={Uri.EscapeDataString(Password)}&reCaptchaResponse=ok")))
+        .GetProperty("token").GetString()!;
+
+    /// <summary>An .xlsx upload made by the app's own export helper.</summary>
+    public static StreamContent Sheet<T>(IEnumerable<T> rows) => new(ExcelHelper.Export(rows, "Sheet").stream);
+
     public static async Task<JsonElement> Json(HttpResponseMessage response)
     {
         Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
         return await response.Content.ReadFromJsonAsync<JsonElement>();
     }
+
+    public static async Task<JsonElement> Data(HttpResponseMessage response) => (await Json(response)).GetProperty("data");
 
     /// <summary>The body of the newest mail the SMTP stand-in received for this address.</summary>
     public static string LastMail(string to) =>

@@ -12,12 +12,11 @@ public class AuthenticationTests(Api api)
     private readonly HttpClient client = api.Client();
 
     [Fact]
-    public async Task SignUpSuperAdmin_SecondCallRefused()
+    public async Task SignUpSuperAdmin_OnlyOnce()
     {
-        var admin = new { email = Api.NewEmail(), password = Api.Password, fullName = "Admin" };
-        var first = await client.PostAsJsonAsync("/api/Authentication/SignUpSuperAdmin", admin);
-        if (first.IsSuccessStatusCode) Assert.True(api.Db(db => db.Users.Single(u => u.Email == admin.email).EmailConfirmed));
-        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/Authentication/SignUpSuperAdmin", admin)).StatusCode);
+        await api.AdminTokenAsync();
+        var second = await client.PostAsJsonAsync("/api/Authentication/SignUpSuperAdmin", new { email = Api.NewEmail(), password = Api.Password, fullName = "B" });
+        Assert.Equal(HttpStatusCode.BadRequest, second.StatusCode);
     }
 
     [Fact]

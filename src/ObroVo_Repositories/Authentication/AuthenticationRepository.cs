@@ -27,7 +27,7 @@ public class AuthenticationRepository(AppDbContext db, UserManager<User> userMan
     private async Task<IdentityResult> CreateAsync(User user, string password, IFormFile? document)
     {
         user.UserName = user.Email;
-        if (document != null) user.Document = await document.SaveFileAsync(environment.WebRootPath);
+        user.Document = await document.SaveFileAsync(environment.WebRootPath);
         return await userManager.CreateAsync(user, password);
     }
 
@@ -82,7 +82,7 @@ public class AuthenticationRepository(AppDbContext db, UserManager<User> userMan
         var user = await FindClientAsync(email, password);
         if (user.AccountStatus != AccountStatus.Rejected) throw new ValidException(localizer[ErrorMessages.NotRejected]);
         update(user);
-        if (document != null) user.Document = await document.SaveFileAsync(environment.WebRootPath);
+        user.Document = await document.SaveFileAsync(environment.WebRootPath) ?? user.Document;
         user.AccountStatus = AccountStatus.Waiting;
         user.RejectReason = null;
         (await userManager.UpdateAsync(user)).ThrowIfFailed();

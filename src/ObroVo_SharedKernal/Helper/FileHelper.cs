@@ -2,9 +2,10 @@ namespace ObroVo_SharedKernal.Helper;
 
 public static class FileHelper
 {
-    /// <summary>Saves an upload under wwwroot/Files and returns its URL path.</summary>
-    public static async Task<string> SaveFileAsync(this IFormFile file, string webRootPath)
+    /// <summary>Saves an upload under wwwroot/Files and returns its URL path; null when there is none.</summary>
+    public static async Task<string?> SaveFileAsync(this IFormFile? file, string webRootPath)
     {
+        if (file == null) return null;
         var name = Guid.NewGuid() + Path.GetExtension(file.FileName);
         var folder = Path.Combine(webRootPath, "Files");
         Directory.CreateDirectory(folder);
