@@ -2,6 +2,6 @@ namespace ObroVo_DTO.Auth;
 
 public class ResetPasswordDto
 {
-    public string OldPassword { get; set; } = "";
-    public string NewPassword { get; set; } = "";
+	public string OldPassword { get; set; } = "";
+	public string NewPassword { get; set; } = "";
 }

@@ -4,5 +4,5 @@ namespace ObroVo_Repositories.Settings;
 
 public interface ISettingsRepo
 {
-    Task<CommonResponseDto<StatisticsDto>> GetStatisticsAsync();
+	Task<CommonResponseDto<StatisticsDto>> GetStatisticsAsync();
 }

@@ -2,5 +2,5 @@ namespace ObroVo_Repositories.Wallet;
 
 public interface IWalletRepository
 {
-    Task AddBalance(Guid userId, double value, string transactionNumber, DateTime paymentDate);
+	Task AddBalance(Guid userId, double value, string transactionNumber, DateTime paymentDate);
 }

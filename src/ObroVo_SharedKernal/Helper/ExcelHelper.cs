@@ -5,28 +5,28 @@ namespace ObroVo_SharedKernal.Helper;
 
 public static class ExcelHelper
 {
-    /// <summary>One sheet with a header row and one row per item.</summary>
-    public static (FileDto file, MemoryStream stream) Export<T>(IEnumerable<T> rows, string name)
-    {
-        using var workbook = new XLWorkbook();
-        workbook.AddWorksheet(name).Cell(1, 1).InsertTable(rows.ToList());
-        var stream = new MemoryStream();
-        workbook.SaveAs(stream);
-        stream.Position = 0;
-        return (new FileDto
-        {
-            FileName = $"{name}.xlsx",
-            ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"
-        }, stream);
-    }
+	// One sheet with a header row and one row per item.
+	public static (FileDto file, MemoryStream stream) Export<T>(IEnumerable<T> rows, string name)
+	{
+		using var workbook = new XLWorkbook();
+		workbook.AddWorksheet(name).Cell(1, 1).InsertTable(rows.ToList());
+		var stream = new MemoryStream();
+		workbook.SaveAs(stream);
+		stream.Position = 0;
+		return (new FileDto
+		{
+			FileName = $"{name}.xlsx",
+			ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"
+		}, stream);
+	}
 
-    /// <summary>The rows of the first sheet under its header row, each as header to cell text.</summary>
-    public static List<Dictionary<string, string>> Read(IFormFile file)
-    {
-        using var workbook = new XLWorkbook(file.OpenReadStream());
-        var rows = workbook.Worksheet(1).RowsUsed().ToList();
-        if (rows.Count == 0) return [];
-        var headers = rows[0].CellsUsed().ToDictionary(c => c.Address.ColumnNumber, c => c.GetString().Trim());
-        return rows.Skip(1).Select(r => headers.ToDictionary(h => h.Value, h => r.Cell(h.Key).GetString().Trim())).ToList();
-    }
+	// The rows of the first sheet under its header row, each as header to cell text.
+	public static List<Dictionary<string, string>> Read(IFormFile file)
+	{
+		using var workbook = new XLWorkbook(file.OpenReadStream());
+		var rows = workbook.Worksheet(1).RowsUsed().ToList();
+		if (rows.Count == 0) return [];
+		var headers = rows[0].CellsUsed().ToDictionary(c => c.Address.ColumnNumber, c => c.GetString().Trim());
+		return rows.Skip(1).Select(r => headers.ToDictionary(h => h.Value, h => r.Cell(h.Key).GetString().Trim())).ToList();
+	}
 }

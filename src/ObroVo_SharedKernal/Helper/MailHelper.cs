@@ -6,19 +6,19 @@ namespace ObroVo_SharedKernal.Helper;
 
 public static class MailHelper
 {
-    /// <summary>Sends a plain-text mail through the Email:* settings.</summary>
-    public static async Task SendEmailAsync(IConfiguration configuration, string to, string subject, string body)
-    {
-        using var client = new SmtpClient(configuration["Email:Host"], int.Parse(configuration["Email:Port"]!));
-        await client.SendMailAsync(new MailMessage(configuration["Email:From"]!, to, subject, body));
-    }
+	// Sends a plain-text mail through the Email:* settings.
+	public static async Task SendEmailAsync(IConfiguration configuration, string to, string subject, string body)
+	{
+		using var client = new SmtpClient(configuration["Email:Host"], int.Parse(configuration["Email:Port"]!));
+		await client.SendMailAsync(new MailMessage(configuration["Email:From"]!, to, subject, body));
+	}
 }
 
 public static class IdentityHelper
 {
-    /// <summary>Throws Identity's errors as a ValidException when the result failed.</summary>
-    public static void ThrowIfFailed(this IdentityResult result)
-    {
-        if (!result.Succeeded) throw new ValidException(string.Join(" ", result.Errors.Select(e => e.Description)));
-    }
+	// Throws Identity's errors as a ValidException when the result failed.
+	public static void ThrowIfFailed(this IdentityResult result)
+	{
+		if (!result.Succeeded) throw new ValidException(string.Join(" ", result.Errors.Select(e => e.Description)));
+	}
 }

@@ -1,27 +1,27 @@
 namespace ObroVo_SharedKernal.Resource;
 
-/// <summary>Marker type of the shared localized texts (SharedResource.resx).</summary>
+// Marker type of the shared localized texts (SharedResource.resx).
 public class SharedResource;
 
-/// <summary>Keys of SharedResource.resx.</summary>
+// Keys of SharedResource.resx.
 public static class ErrorMessages
 {
-    public const string UserInActive = nameof(UserInActive);
-    public const string SessionEnd = nameof(SessionEnd);
-    public const string NoAccess = nameof(NoAccess);
-    public const string TimeoutError = nameof(TimeoutError);
-    public const string NotFound = nameof(NotFound);
-    public const string WrongCredentials = nameof(WrongCredentials);
-    public const string NotConfirmed = nameof(NotConfirmed);
-    public const string AlreadySignIn = nameof(AlreadySignIn);
-    public const string InvalidToken = nameof(InvalidToken);
-    public const string NotRejected = nameof(NotRejected);
-    public const string InvalidInput = nameof(InvalidInput);
-    public const string ReCaptchaFailed = nameof(ReCaptchaFailed);
-    public const string HasProducts = nameof(HasProducts);
-    public const string NotEnoughStock = nameof(NotEnoughStock);
-    public const string NotEnoughBalance = nameof(NotEnoughBalance);
-    public const string NotPending = nameof(NotPending);
-    public const string InOtherPlan = nameof(InOtherPlan);
-    public const string WrongPassword = nameof(WrongPassword);
+	public const string UserInActive = nameof(UserInActive);
+	public const string SessionEnd = nameof(SessionEnd);
+	public const string NoAccess = nameof(NoAccess);
+	public const string TimeoutError = nameof(TimeoutError);
+	public const string NotFound = nameof(NotFound);
+	public const string WrongCredentials = nameof(WrongCredentials);
+	public const string NotConfirmed = nameof(NotConfirmed);
+	public const string AlreadySignIn = nameof(AlreadySignIn);
+	public const string InvalidToken = nameof(InvalidToken);
+	public const string NotRejected = nameof(NotRejected);
+	public const string InvalidInput = nameof(InvalidInput);
+	public const string ReCaptchaFailed = nameof(ReCaptchaFailed);
+	public const string HasProducts = nameof(HasProducts);
+	public const string NotEnoughStock = nameof(NotEnoughStock);
+	public const string NotEnoughBalance = nameof(NotEnoughBalance);
+	public const string NotPending = nameof(NotPending);
+	public const string InOtherPlan = nameof(InOtherPlan);
+	public const string WrongPassword = nameof(WrongPassword);
 }
