@@ -1,12 +1,8 @@
 #!/usr/bin/env python3
-"""Stand-in for the outside servers SelviVo talks to, which can't be had here.
-
-- SMTP sink on 127.0.0.1:2525: writes each mail it receives, decoded, to $STUB_DIR/mail/<time>.eml
-  ("To:", "Subject:", a blank line, then the plain-text body).
-- HTTP on 127.0.0.1:5100:
-  POST /recaptcha/api/siteverify  answers {"success": true} when the posted `response` is non-empty.
-  POST /bot<token>/sendMessage    appends "<chat_id>\t<text>" to $STUB_DIR/telegram.log and answers a Message.
-Python 3 standard library only.
+"""Stand-in for the outside servers SelviVo talks to, which can't be had here (Python 3 standard library only).
+SMTP sink on 127.0.0.1:2525: each mail, decoded, to $STUB_DIR/mail/<time>.eml ("To:", "Subject:", blank line, body).
+HTTP on 127.0.0.1:5100: POST /recaptcha/api/siteverify answers success when `response` is non-empty;
+POST /bot<token>/sendMessage appends "<chat_id>\t<text>" to $STUB_DIR/telegram.log and answers a Message.
 """
 import email, email.policy, json, os, socketserver, threading, time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer

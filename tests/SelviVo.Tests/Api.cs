@@ -58,8 +58,7 @@ public class Api
 	{
 		var email = NewEmail();
 		var name = type == UserRoleType.Company ? "CompanyName" : "FullName";
-		var response = await Client().PostAsync($"/api/Authentication/SignUp{type}", Form(("Email", email), ("Password", Password), (name, "Client " + email), ("PhoneNumber", "555")));
-		response.EnsureSuccessStatusCode();
+		await Ok(Client().PostAsync($"/api/Authentication/SignUp{type}", Form(("Email", email), ("Password", Password), (name, "Client " + email), ("PhoneNumber", "555"))));
 		return email;
 	}
 
@@ -75,8 +74,7 @@ public class Api
 			db.SaveChanges();
 			return user.Id;
 		});
-		var login = await Client().PostAsJsonAsync("/api/Authentication/LogInUser", new { email, password = Password });
-		return (id, email, (await Json(login)).GetProperty("token").GetString()!);
+		return (id, email, (await Json(await Client().PostAsJsonAsync("/api/Authentication/LogInUser", new { email, password = Password }))).GetProperty("token").GetString()!);
 	}
 
 	// The super admin's token; the first call signs it up.
@@ -85,7 +83,7 @@ public class Api
 	private async Task<string> SignUpAdminAsync()
 	{
 		var email = NewEmail();
-		(await Client().PostAsJsonAsync("/api/Authentication/SignUpSuperAdmin", new { email, password = Password, fullName = "Admin" })).EnsureSuccessStatusCode();
+		await Ok(Client().PostAsJsonAsync("/api/Authentication/SignUpSuperAdmin", new { email, password = Password, fullName = "Admin" }));
 		return await StaffTokenAsync(email);
 	}
 

@@ -34,7 +34,7 @@ public class CatalogueTests(Api api)
 		var admin = await api.AdminAsync();
 		Assert.Equal(HttpStatusCode.BadRequest, await Api.Code(admin.PostAsync("/api/DashboardProduct/Add", Api.Form(("Name", "x"), ("CategoryId", Guid.NewGuid().ToString())))));
 		var id = await api.ProductAsync(10, -1, "expired");
-		var product = (await Api.Data(admin.GetAsync($"/api/DashboardProduct/Get?id={id}")));
+		var product = await Api.Data(admin.GetAsync($"/api/DashboardProduct/Get?id={id}"));
 		var categoryId = product.GetProperty("categoryId").GetString()!;
 		var batch = product.GetProperty("expireDates")[0].GetProperty("id").GetString()!;
 		Assert.Equal(0, product.GetProperty("quantity").GetInt32());
@@ -47,14 +47,11 @@ public class CatalogueTests(Api api)
 		Assert.Equal(HttpStatusCode.BadRequest, await Api.Code(admin.DeleteAsync($"/api/DashboardCategory/Remove?id={categoryId}")));
 		Assert.NotEmpty((await Api.Data(api.Client((await api.LoggedInClientAsync()).Token).GetAsync($"/api/WebsiteCategory/GetAll"))).EnumerateArray());
 
-		using var guide = new XLWorkbook(await admin.GetStreamAsync("/api/DashboardProduct/ExportProductGuideImportExcelFile"));
-		Assert.Equal("Code", guide.Worksheet(1).Cell(1, 1).GetString());
-		using var items = new XLWorkbook(await admin.GetStreamAsync($"/api/DashboardProduct/ExportAllProductItem?productId={id}"));
-		Assert.Equal(4, items.Worksheet(1).RowsUsed().Count());
-		using var batchItems = new XLWorkbook(await admin.GetStreamAsync($"/api/DashboardProduct/ExportProductItem?productExpireId={batch}"));
-		Assert.Equal(4, batchItems.Worksheet(1).RowsUsed().Count());
-		using var planGuide = new XLWorkbook(await admin.GetStreamAsync($"/api/DashboardProduct/ExportProductPlanGuideImportExcelFile?search={id}"));
-		Assert.Equal(id.ToString(), planGuide.Worksheet(1).Cell(2, 1).GetString());
+		async Task<string> Cell(string url, int row, int column) => new XLWorkbook(await admin.GetStreamAsync("/api/DashboardProduct/" + url)).Worksheet(1).Cell(row, column).GetString();
+		Assert.Equal("Code", await Cell("ExportProductGuideImportExcelFile", 1, 1));
+		Assert.Equal("B", await Cell($"ExportAllProductItem?productId={id}", 4, 1));
+		Assert.Equal("B", await Cell($"ExportProductItem?productExpireId={batch}", 4, 1));
+		Assert.Equal(id.ToString(), await Cell($"ExportProductPlanGuideImportExcelFile?search={id}", 2, 1));
 
 		Assert.Equal(HttpStatusCode.BadRequest, await Api.Code(admin.DeleteAsync($"/api/DashboardProduct/Remove?id={id}")));
 		await Api.Ok(admin.DeleteAsync($"/api/DashboardProduct/RemoveProductExpireDate?productExpireDateId={batch}"));

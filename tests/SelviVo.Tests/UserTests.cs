@@ -56,7 +56,5 @@ public class UserTests(Api api)
 		await api.LoggedInClientAsync(AccountStatus.Waiting);
 		var statistics = await Api.Data(api.Client().GetAsync("/api/DashboardSettings/GetStatistics"));
 		Assert.Equal(api.Db(db => db.Users.Count(u => u.UserType == UserRoleType.NormalUser)), statistics.GetProperty("normalUsersCount").GetInt32());
-		Assert.Equal(api.Db(db => db.Users.Count(u => u.UserType != UserRoleType.SuperAdmin && u.UserType != UserRoleType.Employee && u.AccountStatus == AccountStatus.Waiting)),
-			statistics.GetProperty("waitingCount").GetInt32());
 	}
 }

@@ -46,7 +46,6 @@ public class AuthenticationRepository(AppDbContext db, UserManager<User> userMan
 		return dto;
 	}
 
-	// The client with this e-mail and password; anything else is refused as wrong credentials.
 	private async Task<User> FindClientAsync(string email, string password)
 	{
 		var user = await userManager.FindByEmailAsync(email);

@@ -4,7 +4,6 @@ namespace ObroVo_Repositories.Notification;
 
 public class NotificationRepo(AppDbContext db, IHttpContextAccessor accessor, IStringLocalizer<SharedResource> localizer) : INotificationRepo
 {
-	// Tells the super admin and every employee, saved with the caller's next SaveChanges.
 	public static void NotifyStaff(AppDbContext db, string title, string body) =>
 		db.Notifications.AddRange(db.Users.Where(u => u.UserType == UserRoleType.SuperAdmin || u.UserType == UserRoleType.Employee).Select(u => u.Id).ToList()
 			.Select(id => new ObroVo_Models.Notification { UserId = id, Title = title, Body = body }));

@@ -9,12 +9,10 @@ public interface IOrderRepository
 	Task<Guid> AddAsync(List<AddOrderFormDto> orderDto);
 	Task RemoveAsync(Guid orderId);
 	Task ResponseOnOrderAsync(Guid orderId, OrderStatus status, string? note);
-	// forClient: only the caller's own orders.
 	Task<CommonResponseDto<List<OrderDto>>> GetAllAsync(OrderStatus? orderStatus, int pageSize, int pageNum, string? search, bool forClient, OrderSort? orderSort,
 		bool? isAsc, DateTime? from, DateTime? to, double? fromTotalPrice, double? toTotalPrice = null, Guid? userId = null);
 	Task<CommonResponseDto<List<OrderDetailsDto>>> GetDetailsAsync(Guid orderId);
 	Task<CommonResponseDto<List<OrderDetailsDto>>> GetDetailsForWebsiteAsync(Guid orderId);
-	// A client must give the order password; staff give none.
 	Task<(FileDto file, MemoryStream stream)> ExportOrderToExcelFileAsync(Guid orderId, string? password);
 	Task ResendOrderPasswordAsync(Guid orderId);
 	Task<(FileDto file, MemoryStream stream)> ExportToExcelAsync(OrderStatus? orderStatus, string? search, DateTime? from, DateTime? to, double? fromTotalPrice, double? toTotalPrice, Guid? userId);

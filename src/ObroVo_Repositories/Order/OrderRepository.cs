@@ -20,7 +20,6 @@ public class OrderRepository(AppDbContext db, IHttpContextAccessor accessor, ICo
 
 	private bool CallerIsClient => accessor.GetUserRole() is UserRoleType.NormalUser or UserRoleType.Company;
 
-	// One pending order of the caller at its prices, within the stock and its balance.
 	public async Task<Guid> AddAsync(List<AddOrderFormDto> orderDto)
 	{
 		var userId = accessor.GetUserId();
@@ -60,7 +59,6 @@ public class OrderRepository(AppDbContext db, IHttpContextAccessor accessor, ICo
 		await db.SaveChangesAsync();
 	}
 
-	// Accepting takes the codes from stock, earliest expiry first, and mails the order password; only a pending order is answered.
 	public async Task ResponseOnOrderAsync(Guid orderId, OrderStatus status, string? note)
 	{
 		var order = await FindAsync(orderId, false);
@@ -110,7 +108,6 @@ public class OrderRepository(AppDbContext db, IHttpContextAccessor accessor, ICo
 
 	public Task<CommonResponseDto<List<OrderDetailsDto>>> GetDetailsForWebsiteAsync(Guid orderId) => DetailsAsync(orderId, true);
 
-	// The order's lines; a client sees only its own order and never the codes here.
 	private async Task<CommonResponseDto<List<OrderDetailsDto>>> DetailsAsync(Guid orderId, bool forClient)
 	{
 		await FindAsync(orderId, forClient);
@@ -144,7 +141,6 @@ public class OrderRepository(AppDbContext db, IHttpContextAccessor accessor, ICo
 		ExcelHelper.Export(await Filter(orderStatus, search, from, to, fromTotalPrice, toTotalPrice, userId).OrderByDescending(o => o.CreationDate)
 			.Select(ToDto).ToListAsync(), "Orders");
 
-	// The lines of the orders accepted in that year.
 	public async Task<CommonResponseDto<List<OrderLogDto>>> GetLogByYearAsync2(int year, string? search, int pageSize, int pageNum, Guid? categoryId,
 		OrderLogSort orderLogSort, bool isAsc)
 	{

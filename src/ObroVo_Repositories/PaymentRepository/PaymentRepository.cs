@@ -34,7 +34,6 @@ public class PaymentRepository(AppDbContext db, IHttpContextAccessor accessor, I
 		return new() { Data = await transactions.Page(pageSize, pageNum).Select(ToDto).ToListAsync() };
 	}
 
-	// A client caller only ever sees its own transfers.
 	private IQueryable<BankTransaction> Filter(Guid? userId, List<BankTransactionStatus>? statuses, string? search, double? value, DateTime? from, DateTime? to)
 	{
 		if (accessor.GetUserRole() is UserRoleType.NormalUser or UserRoleType.Company) userId = accessor.GetUserId();

@@ -19,7 +19,6 @@ public class PlanRepo(AppDbContext db, IStringLocalizer<SharedResource> localize
 
 	public async Task UpdateAsync(PlanFormDto formDto) => await FillAsync(await FindAsync(formDto.Id ?? Guid.Empty), formDto);
 
-	// Each row of the sheet with a ProductId and a PlanPrice sets that product's price in the plan; rows without a PlanPrice are skipped.
 	private async Task FillAsync(ObroVo_Models.Plan plan, PlanFormDto formDto)
 	{
 		plan.Name = formDto.Name;
@@ -70,7 +69,6 @@ public class PlanRepo(AppDbContext db, IStringLocalizer<SharedResource> localize
 				productSort, isAsc).Page(pageSize, pageNum).ToListAsync()
 		};
 
-	// A client already in another plan is refused unless force, which moves it.
 	public async Task AddPlanUsersAsync(Guid planId, List<Guid> userIds, bool force)
 	{
 		await FindAsync(planId);

@@ -6,7 +6,6 @@ namespace ObroVo_Repositories.Product;
 public class ProductRepository(AppDbContext db, IWebHostEnvironment environment, IHttpContextAccessor accessor,
 	IStringLocalizer<SharedResource> localizer) : IProductRepository
 {
-	// A product as seen under a plan (PlanPrice is that plan's price, null without one) by a user (IsFavorite). Quantity counts the unsold codes of batches that have not expired.
 	public static Expression<Func<ObroVo_Models.Product, T>> ToDto<T>(Guid? planId, Guid userId) where T : ProductDto, new()
 	{
 		var today = DateTime.UtcNow.Date;
@@ -22,7 +21,6 @@ public class ProductRepository(AppDbContext db, IWebHostEnvironment environment,
 		};
 	}
 
-	// Products by search, categories and creation date.
 	public static IQueryable<ObroVo_Models.Product> Filter(IQueryable<ObroVo_Models.Product> products, string? search, IEnumerable<Guid>? categoryIds,
 		DateTime? from, DateTime? to)
 	{
@@ -33,7 +31,6 @@ public class ProductRepository(AppDbContext db, IWebHostEnvironment environment,
 			.Where(p => to == null || p.CreationDate <= to);
 	}
 
-	// Sorted (From: earliest expiry still in stock) and projected under the plan; price filters and sort apply to the plan price where there is one, else the product's price.
 	public static IQueryable<ProductDto> List(IQueryable<ObroVo_Models.Product> products, Guid? planId, Guid userId, ProductSort? productSort, bool? isAsc,
 		double? fromPrice, double? toPrice)
 	{
@@ -112,7 +109,6 @@ public class ProductRepository(AppDbContext db, IWebHostEnvironment environment,
 		await AddItemsAsync(items, batch);
 	}
 
-	// One item per code of the sheet's "Code" column.
 	private async Task AddItemsAsync(IFormFile items, ProductExpireDate batch)
 	{
 		var codes = ExcelHelper.Read(items).Select(row => row.GetValueOrDefault("Code")).Where(code => !string.IsNullOrEmpty(code)).ToList();
@@ -169,7 +165,6 @@ public class ProductRepository(AppDbContext db, IWebHostEnvironment environment,
 		ExcelHelper.Export(await List(Filter(db.Products, search, categoryIds, from, to), null, Guid.Empty, null, null, fromPrice, toPrice)
 			.Select(p => new { ProductId = p.Id, p.Name, p.Price, PlanPrice = (double?)null }).ToListAsync(), "ProductPlanGuide");
 
-	// The products a plan lists, filtered on their own price and on the plan's price.
 	public static IQueryable<ProductDto> PlanProducts(AppDbContext db, Guid planId, string? search, IEnumerable<Guid>? categoryIds, double? fromOriginalPrice,
 		double? toOriginalPrice, double? fromPlanPrice, double? toPlanPrice, DateTime? from, DateTime? to, ProductSort? productSort = null, bool? isAsc = null) =>
 		List(Filter(db.Products.Where(p => p.PlanProducts.Any(pp => pp.PlanId == planId)), search, categoryIds, from, to), planId, Guid.Empty,

@@ -55,7 +55,6 @@ public class UserRepository(AppDbContext db, IHttpContextAccessor accessor, IStr
 	public Task<CommonResponseDto<List<UserDto>>> GetNormalUserWaitingBoard(int pageSize, int pageNum, string? search, NormalUserSort? normalUserSort, bool? isAsc, DateTime? from, DateTime? to) =>
 		PageAsync(Filter(UserRoleType.NormalUser, search, [AccountStatus.Waiting], from, to), normalUserSort == NormalUserSort.Name, isAsc, pageSize, pageNum);
 
-	// Clients of one type (both when null) by status, creation date and a search on name, company, e-mail and phone.
 	private IQueryable<User> Filter(UserRoleType? type, string? search, List<AccountStatus> accountStatuses, DateTime? from, DateTime? to) =>
 		db.Users.Where(u => type == null ? u.UserType == UserRoleType.NormalUser || u.UserType == UserRoleType.Company : u.UserType == type)
 			.Where(u => accountStatuses.Count == 0 || accountStatuses.Contains(u.AccountStatus))
@@ -64,7 +63,6 @@ public class UserRepository(AppDbContext db, IHttpContextAccessor accessor, IStr
 			.Where(u => string.IsNullOrEmpty(search) || u.FullName!.Contains(search) || u.CompanyName!.Contains(search)
 						|| u.Email!.Contains(search) || u.PhoneNumber!.Contains(search));
 
-	// Sorted by name or else by creation date, newest first unless isAsc.
 	public static async Task<CommonResponseDto<List<UserDto>>> PageAsync(IQueryable<User> users, bool byName, bool? isAsc, int pageSize, int pageNum)
 	{
 		users = byName ? users.SortBy(u => u.FullName ?? u.CompanyName, isAsc) : users.SortBy(u => u.CreationDate, isAsc);

@@ -2,7 +2,6 @@ namespace ObroVo_Repositories.Wallet;
 
 public class WalletRepository(AppDbContext db, IStringLocalizer<SharedResource> localizer) : IWalletRepository
 {
-	// An accepted transfer for the client, made by staff.
 	public async Task AddBalance(Guid userId, double value, string transactionNumber, DateTime paymentDate)
 	{
 		if (!await db.Users.AnyAsync(u => u.Id == userId && (u.UserType == UserRoleType.NormalUser || u.UserType == UserRoleType.Company)))

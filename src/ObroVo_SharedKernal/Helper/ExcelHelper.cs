@@ -5,7 +5,6 @@ namespace ObroVo_SharedKernal.Helper;
 
 public static class ExcelHelper
 {
-	// One sheet with a header row and one row per item.
 	public static (FileDto file, MemoryStream stream) Export<T>(IEnumerable<T> rows, string name)
 	{
 		using var workbook = new XLWorkbook();
@@ -20,7 +19,6 @@ public static class ExcelHelper
 		}, stream);
 	}
 
-	// The rows of the first sheet under its header row, each as header to cell text.
 	public static List<Dictionary<string, string>> Read(IFormFile file)
 	{
 		using var workbook = new XLWorkbook(file.OpenReadStream());

@@ -2,7 +2,6 @@ namespace ObroVo_SharedKernal.Helper;
 
 public static class FileHelper
 {
-	// Saves an upload under wwwroot/Files and returns its URL path; null when there is none.
 	public static async Task<string?> SaveFileAsync(this IFormFile? file, string webRootPath)
 	{
 		if (file == null) return null;

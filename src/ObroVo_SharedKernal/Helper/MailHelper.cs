@@ -6,7 +6,6 @@ namespace ObroVo_SharedKernal.Helper;
 
 public static class MailHelper
 {
-	// Sends a plain-text mail through the Email:* settings.
 	public static async Task SendEmailAsync(IConfiguration configuration, string to, string subject, string body)
 	{
 		using var client = new SmtpClient(configuration["Email:Host"], int.Parse(configuration["Email:Port"]!));
@@ -16,7 +15,6 @@ public static class MailHelper
 
 public static class IdentityHelper
 {
-	// Throws Identity's errors as a ValidException when the result failed.
 	public static void ThrowIfFailed(this IdentityResult result)
 	{
 		if (!result.Succeeded) throw new ValidException(string.Join(" ", result.Errors.Select(e => e.Description)));

@@ -6,7 +6,6 @@ namespace ObroVo_SharedKernal.Helper;
 
 public static class RequestHelper
 {
-	// The request as one curl command line; the body must have been buffered.
 	public static async Task<string> GenerateCurl(this HttpRequest request)
 	{
 		var curl = new StringBuilder($"curl -X {request.Method} '{request.Scheme}://{request.Host}{request.Path}{request.QueryString}'");

@@ -26,7 +26,6 @@ public static class TokenHelper
 		return new JwtSecurityTokenHandler().WriteToken(token);
 	}
 
-	// The claims of a token signed here, expired or not; null when it is not one.
 	public static ClaimsPrincipal? ReadToken(IConfiguration configuration, string token)
 	{
 		try

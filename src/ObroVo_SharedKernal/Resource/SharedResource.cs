@@ -1,9 +1,7 @@
 namespace ObroVo_SharedKernal.Resource;
 
-// Marker type of the shared localized texts (SharedResource.resx).
 public class SharedResource;
 
-// Keys of SharedResource.resx.
 public static class ErrorMessages
 {
 	public const string UserInActive = nameof(UserInActive);
