@@ -1,15 +1,11 @@
 using Microsoft.AspNetCore.Authentication.JwtBearer;
-using Microsoft.AspNetCore.Identity;
 using ObroVo_Repositories.Authentication;
 using ObroVo_Repositories.Category;
-using ObroVo_Repositories.Notification;
 using ObroVo_Repositories.Order;
 using ObroVo_Repositories.PaymentRepository;
 using ObroVo_Repositories.Permission;
 using ObroVo_Repositories.Plan;
-using ObroVo_Repositories.Product;
 using ObroVo_Repositories.Settings;
-using ObroVo_Repositories.Users;
 using ObroVo_Repositories.Wallet;
 using SelviVo.Middleware;
 

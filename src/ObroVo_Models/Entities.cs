@@ -1,6 +1,3 @@
-using Microsoft.AspNetCore.Identity;
-using ObroVo_SharedKernal.Enum;
-
 namespace ObroVo_Models;
 
 public class User : IdentityUser<Guid>

@@ -1,7 +1,14 @@
+global using System.Linq.Expressions;
+global using Microsoft.AspNetCore.Identity;
 global using Microsoft.EntityFrameworkCore;
 global using Microsoft.Extensions.Localization;
 global using ObroVo_DTO.CommonDto;
+global using ObroVo_DTO.Product;
+global using ObroVo_DTO.Users;
 global using ObroVo_Models;
+global using ObroVo_Repositories.Notification;
+global using ObroVo_Repositories.Product;
+global using ObroVo_Repositories.Users;
 global using ObroVo_SharedKernal.Enum;
 global using ObroVo_SharedKernal.Exceptions;
 global using ObroVo_SharedKernal.Helper;

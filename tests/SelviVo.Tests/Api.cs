@@ -1,12 +1,8 @@
-using System.Net;
-using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using ObroVo_Models;
-using ObroVo_SharedKernal.Enum;
 using ObroVo_SharedKernal.Helper;
-using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -108,11 +104,10 @@ public class Api
 		Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
 	}
 
-	public static async Task<HttpStatusCode> Code(Task<HttpResponseMessage> call) => (await call).StatusCode;
+	public static async Task Expect(HttpStatusCode code, Task<HttpResponseMessage> call) => Assert.Equal(code, (await call).StatusCode);
 
-	public const string Xlsx = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-
-	public static async Task<string?> ContentType(Task<HttpResponseMessage> call) => (await call).Content.Headers.ContentType?.MediaType;
+	public static async Task ExpectXlsx(HttpClient client, string url) =>
+		Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", (await client.GetAsync(url)).Content.Headers.ContentType?.MediaType);
 
 	// A product of a new category, with codes in a batch expiring in the given days.
 	public async Task<Guid> ProductAsync(double price, int days = 30, params string[] codes)
@@ -120,9 +115,9 @@ public class Api
 		var admin = await AdminAsync();
 		var name = Guid.NewGuid().ToString("N");
 		await Ok(admin.PostAsync("/api/DashboardCategory/Add", Form(("Name", name))));
-		var categoryId = (await Data(admin.GetAsync($"/api/DashboardCategory/GetAll?search={name}")))[0].GetProperty("id").GetString()!;
+		var categoryId = (await Data(admin, $"/api/DashboardCategory/GetAll?search={name}"))[0].GetProperty("id").GetString()!;
 		await Ok(admin.PostAsync("/api/DashboardProduct/Add", Form(("Name", name), ("Price", price.ToString()), ("CategoryId", categoryId))));
-		var id = (await Data(admin.GetAsync($"/api/DashboardProduct/GetAll?search={name}")))[0].GetProperty("id").GetGuid();
+		var id = await FirstId(admin, $"/api/DashboardProduct/GetAll?search={name}");
 		if (codes.Length > 0) await Ok(admin.PostAsync("/api/DashboardProduct/AddItemsByProductId", Codes(("productId", id.ToString()), ("expireDate", DateTime.UtcNow.Date.AddDays(days).ToString("o")), codes)));
 		return id;
 	}
@@ -134,9 +129,13 @@ public class Api
 		return form;
 	}
 
-	public static async Task<JsonElement> Data(Task<HttpResponseMessage> call) => await Data(await call);
+	public static Guid Id(JsonElement item) => item.GetProperty("id").GetGuid();
 
-	public static async Task<JsonElement> Data(HttpResponseMessage response) => (await Json(response)).GetProperty("data");
+	public static async Task<Guid> FirstId(HttpClient client, string url) => Id((await Data(client, url))[0]);
+
+	public static Task<JsonElement> Data(HttpClient client, string url) => Data(client.GetAsync(url));
+
+	public static async Task<JsonElement> Data(Task<HttpResponseMessage> call) => (await Json(await call)).GetProperty("data");
 
 	// The body of the newest mail the SMTP stand-in received for this address.
 	public static string LastMail(string to) =>

@@ -1,4 +1,3 @@
-using ObroVo_SharedKernal.Enum;
 using ObroVo_DTO.Permission;
 
 namespace ObroVo_DTO.Employee;

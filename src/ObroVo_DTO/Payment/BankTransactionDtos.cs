@@ -1,5 +1,3 @@
-using ObroVo_SharedKernal.Enum;
-
 namespace ObroVo_DTO.Payment;
 
 public class BankTransactionFormDto

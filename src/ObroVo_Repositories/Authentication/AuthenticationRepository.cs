@@ -1,8 +1,4 @@
-using Microsoft.AspNetCore.Identity;
 using ObroVo_DTO.Auth;
-using ObroVo_DTO.Users;
-using ObroVo_Repositories.Notification;
-using ObroVo_Repositories.Users;
 
 namespace ObroVo_Repositories.Authentication;
 
@@ -81,7 +77,7 @@ public class AuthenticationRepository(AppDbContext db, UserManager<User> userMan
 	private async Task ReSubmitAsync(string email, string password, IFormFile? document, Action<User> update)
 	{
 		var user = await FindClientAsync(email, password);
-		if (user.AccountStatus != AccountStatus.Rejected) throw new ValidException(localizer[ErrorMessages.NotRejected]);
+		if (user.AccountStatus != AccountStatus.Rejected) throw new ValidException(localizer[ErrorMessages.InvalidInput]);
 		update(user);
 		user.Document = await document.SaveFileAsync(environment.WebRootPath) ?? user.Document;
 		user.AccountStatus = AccountStatus.Waiting;

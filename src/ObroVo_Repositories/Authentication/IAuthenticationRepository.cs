@@ -1,6 +1,4 @@
-using Microsoft.AspNetCore.Identity;
 using ObroVo_DTO.Auth;
-using ObroVo_DTO.Users;
 
 namespace ObroVo_Repositories.Authentication;
 

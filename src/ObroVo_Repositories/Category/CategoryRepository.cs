@@ -1,4 +1,3 @@
-using System.Linq.Expressions;
 using ObroVo_DTO.Category;
 
 namespace ObroVo_Repositories.Category;
@@ -27,7 +26,7 @@ public class CategoryRepository(AppDbContext db, IWebHostEnvironment environment
 	public async Task RemoveAsync(Guid id)
 	{
 		var category = await FindAsync(id);
-		if (await db.Products.AnyAsync(p => p.CategoryId == id)) throw new ValidException(localizer[ErrorMessages.HasProducts]);
+		if (await db.Products.AnyAsync(p => p.CategoryId == id)) throw new ValidException(localizer[ErrorMessages.InvalidInput]);
 		db.Categories.Remove(category);
 		await db.SaveChangesAsync();
 	}

@@ -1,6 +1,5 @@
 using ObroVo_DTO.Log;
 using ObroVo_DTO.Order;
-using ObroVo_DTO.Users;
 
 namespace ObroVo_Repositories.Order;
 

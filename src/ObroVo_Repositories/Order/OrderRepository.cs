@@ -1,12 +1,6 @@
-using System.Linq.Expressions;
 using System.Security.Cryptography;
 using ObroVo_DTO.Log;
 using ObroVo_DTO.Order;
-using ObroVo_DTO.Product;
-using ObroVo_DTO.Users;
-using ObroVo_Repositories.Notification;
-using ObroVo_Repositories.Product;
-using ObroVo_Repositories.Users;
 
 namespace ObroVo_Repositories.Order;
 
@@ -124,7 +118,7 @@ public class OrderRepository(AppDbContext db, IHttpContextAccessor accessor, ICo
 	public async Task<(FileDto file, MemoryStream stream)> ExportOrderToExcelFileAsync(Guid orderId, string? password)
 	{
 		var order = await FindAsync(orderId, CallerIsClient);
-		if (order.Status != OrderStatus.Accepted || CallerIsClient && order.Password != password) throw new ValidException(localizer[ErrorMessages.WrongPassword]);
+		if (order.Status != OrderStatus.Accepted || CallerIsClient && order.Password != password) throw new ValidException(localizer[ErrorMessages.InvalidInput]);
 		return ExcelHelper.Export(await db.ProductItems.Where(c => c.OrderItemId != null && db.OrderItems.Any(i => i.Id == c.OrderItemId && i.OrderId == orderId))
 			.Select(c => new { Product = c.ProductExpireDate!.Product!.Name, c.Code, c.ProductExpireDate.ExpireDate }).ToListAsync(), "Order");
 	}

@@ -1,6 +1,4 @@
-using System.Linq.Expressions;
 using ObroVo_DTO.Payment;
-using ObroVo_Repositories.Notification;
 
 namespace ObroVo_Repositories.PaymentRepository;
 

@@ -1,6 +1,4 @@
-using System.Linq.Expressions;
 using System.Text.Json;
-using Microsoft.AspNetCore.Identity;
 using ObroVo_DTO.Employee;
 using ObroVo_DTO.Permission;
 

@@ -1,6 +1,4 @@
 using ObroVo_DTO.Plan;
-using ObroVo_DTO.Product;
-using ObroVo_DTO.Users;
 
 namespace ObroVo_Repositories.Plan;
 

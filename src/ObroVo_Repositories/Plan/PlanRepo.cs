@@ -1,10 +1,5 @@
 using System.Globalization;
-using System.Linq.Expressions;
 using ObroVo_DTO.Plan;
-using ObroVo_DTO.Product;
-using ObroVo_DTO.Users;
-using ObroVo_Repositories.Product;
-using ObroVo_Repositories.Users;
 
 namespace ObroVo_Repositories.Plan;
 
@@ -73,7 +68,7 @@ public class PlanRepo(AppDbContext db, IStringLocalizer<SharedResource> localize
 	{
 		await FindAsync(planId);
 		var users = await db.Users.Where(u => userIds.Contains(u.Id) && (u.UserType == UserRoleType.NormalUser || u.UserType == UserRoleType.Company)).ToListAsync();
-		if (!force && users.Any(u => u.PlanId != null && u.PlanId != planId)) throw new ValidException(localizer[ErrorMessages.InOtherPlan]);
+		if (!force && users.Any(u => u.PlanId != null && u.PlanId != planId)) throw new ValidException(localizer[ErrorMessages.InvalidInput]);
 		users.ForEach(u => u.PlanId = planId);
 		await db.SaveChangesAsync();
 	}

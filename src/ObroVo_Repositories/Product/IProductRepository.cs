@@ -1,5 +1,3 @@
-using ObroVo_DTO.Product;
-
 namespace ObroVo_Repositories.Product;
 
 public interface IProductRepository

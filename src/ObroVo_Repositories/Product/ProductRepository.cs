@@ -1,6 +1,3 @@
-using System.Linq.Expressions;
-using ObroVo_DTO.Product;
-
 namespace ObroVo_Repositories.Product;
 
 public class ProductRepository(AppDbContext db, IWebHostEnvironment environment, IHttpContextAccessor accessor,
@@ -76,7 +73,7 @@ public class ProductRepository(AppDbContext db, IWebHostEnvironment environment,
 	public async Task RemoveAsync(Guid id, bool force)
 	{
 		var product = await FindAsync(id);
-		if (!force && await db.ProductItems.AnyAsync(i => i.ProductExpireDate!.ProductId == id)) throw new ValidException(localizer[ErrorMessages.HasProducts]);
+		if (!force && await db.ProductItems.AnyAsync(i => i.ProductExpireDate!.ProductId == id)) throw new ValidException(localizer[ErrorMessages.InvalidInput]);
 		db.Products.Remove(product);
 		await db.SaveChangesAsync();
 	}

@@ -1,5 +1,3 @@
-using ObroVo_DTO.Users;
-
 namespace ObroVo_Repositories.Users;
 
 public interface IUserRepository

@@ -1,6 +1,3 @@
-using System.Linq.Expressions;
-using ObroVo_DTO.Users;
-
 namespace ObroVo_Repositories.Users;
 
 public class UserRepository(AppDbContext db, IHttpContextAccessor accessor, IStringLocalizer<SharedResource> localizer) : IUserRepository

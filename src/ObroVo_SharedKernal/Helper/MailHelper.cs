@@ -1,6 +1,4 @@
 using System.Net.Mail;
-using Microsoft.AspNetCore.Identity;
-using ObroVo_SharedKernal.Exceptions;
 
 namespace ObroVo_SharedKernal.Helper;
 

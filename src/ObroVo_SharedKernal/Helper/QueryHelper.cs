@@ -1,5 +1,3 @@
-using System.Linq.Expressions;
-
 namespace ObroVo_SharedKernal.Helper;
 
 public static class QueryHelper

@@ -1,6 +1,5 @@
 using System.Security.Claims;
 using System.Text;
-using ObroVo_SharedKernal.Enum;
 
 namespace ObroVo_SharedKernal.Helper;
 

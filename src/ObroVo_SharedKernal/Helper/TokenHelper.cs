@@ -2,7 +2,6 @@ using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Text;
 using Microsoft.IdentityModel.Tokens;
-using ObroVo_SharedKernal.Enum;
 
 namespace ObroVo_SharedKernal.Helper;
 

@@ -13,13 +13,9 @@ public static class ErrorMessages
 	public const string NotConfirmed = nameof(NotConfirmed);
 	public const string AlreadySignIn = nameof(AlreadySignIn);
 	public const string InvalidToken = nameof(InvalidToken);
-	public const string NotRejected = nameof(NotRejected);
 	public const string InvalidInput = nameof(InvalidInput);
 	public const string ReCaptchaFailed = nameof(ReCaptchaFailed);
-	public const string HasProducts = nameof(HasProducts);
 	public const string NotEnoughStock = nameof(NotEnoughStock);
 	public const string NotEnoughBalance = nameof(NotEnoughBalance);
 	public const string NotPending = nameof(NotPending);
-	public const string InOtherPlan = nameof(InOtherPlan);
-	public const string WrongPassword = nameof(WrongPassword);
 }
