@@ -19,10 +19,10 @@ namespace SelviVo.Controllers.Dashboard
             this.permissionRepo = permissionRepo;
         }
 
-        [HttpGet]
+        [HttpPost]
         [Produces(typeof(EmployeeDto))]
         [AllowAnonymous]
-        public async Task<IActionResult> SignIn(string email, string password, string reCaptchaResponse)
+        public async Task<IActionResult> SignIn([FromForm] string email, [FromForm] string password, [FromForm] string reCaptchaResponse)
         {
             return Ok(await permissionRepo.SignInIntoDashboardAsync(email, password, reCaptchaResponse));
         }

@@ -85,9 +85,10 @@ public class Api
 
 	public async Task<HttpClient> AdminAsync() => Client(await AdminTokenAsync());
 
-	public async Task<string> StaffTokenAsync(string email) =>
-		(await Json(await Client().GetAsync($"/api/DashboardEmployee/SignIn?email={email}&password={Uri.EscapeDataString(Password)}&reCaptchaResponse=ok")))
-		.GetProperty("token").GetString()!;
+	public Task<HttpResponseMessage> SignIn(string email, string password = Password, string reCaptcha = "ok") =>
+		Client().PostAsync("/api/DashboardEmployee/SignIn", Form(("email", email), ("password", password), ("reCaptchaResponse", reCaptcha)));
+
+	public async Task<string> StaffTokenAsync(string email) => (await Json(await SignIn(email))).GetProperty("token").GetString()!;
 
 	// An .xlsx upload made by the app's own export helper.
 	public static StreamContent Sheet<T>(IEnumerable<T> rows) => new(ExcelHelper.Export(rows, "Sheet").stream);

@@ -26,19 +26,17 @@ public class PermissionTests(Api api)
 		return (await FirstId(admin, $"{Url}GetAllEmployee?search={email}"), email);
 	}
 
-	private Task<HttpResponseMessage> SignIn(string email, string password = Password, string reCaptcha = "ok") =>
-		api.Client().GetAsync($"{Url}SignIn?email={email}&password={Uri.EscapeDataString(password)}&reCaptchaResponse={reCaptcha}");
-
 	[Fact]
 	public async Task SignIn_ChecksReCaptchaCredentialsAndStaff()
 	{
 		var admin = await api.AdminAsync();
-		await Expect(BadRequest, SignIn((await api.LoggedInClientAsync()).Email));
+		await Expect(BadRequest, api.SignIn((await api.LoggedInClientAsync()).Email));
 		var (id, email) = await AddEmployeeAsync(admin);
-		await Expect(BadRequest, SignIn(email, reCaptcha: ""));
-		await Expect(BadRequest, SignIn(email, "Wrong#123"));
+		await Expect(BadRequest, api.SignIn(email, reCaptcha: ""));
+		await Expect(BadRequest, api.SignIn(email, "Wrong#123"));
 		await Ok(admin.PutAsJsonAsync(Url + "Update", Employee(id, email, false)));
-		await Expect(Forbidden, SignIn(email));
+		await Expect(Forbidden, api.SignIn(email));
+		await Expect(MethodNotAllowed, api.Client().GetAsync($"{Url}SignIn?email={email}&password=x&reCaptchaResponse=ok"));
 	}
 
 	[Fact]
@@ -51,7 +49,7 @@ public class PermissionTests(Api api)
 		await Ok(admin.PutAsJsonAsync(Url + "Update", new { id, email, password = "Other#123", fullName = "Renamed", isActive = true, roleIds = new[] { roleId } }));
 		var employee = await Data(admin, $"{Url}GetEmployee?id={id}");
 		Assert.Equal(("Renamed", roleId), (employee.GetProperty("fullName").GetString(), employee.GetProperty("roles")[0].GetProperty("id").GetGuid()));
-		await Expect(OK, SignIn(email, "Other#123"));
+		await Expect(OK, api.SignIn(email, "Other#123"));
 		Assert.Single((await Data(admin, $"{Url}GetAllEmployee?roleIds={roleId}&isActive=true&employeeSort=Name&isAsc=true")).EnumerateArray());
 		await ExpectXlsx(admin, $"{Url}ExportEmployeeToExcel?search={email}");
 		await Ok(admin.DeleteAsync($"{Url}Remove?employeeId={id}"));

@@ -101,9 +101,9 @@ public class ErrorHandlerMiddleware : IMiddleware
                     objectValue =memoryCache.Get(error.Message);
                     if (objectValue == null)
                     {
-                        // The entry is stored with no expiry and is renewed after each later
+                        // The entry expires after 3 minutes and is renewed after each later
                         // send, so a repeat of the message is sent at most once in 3 minutes.
-                        memoryCache.Set(error.Message, DateTime.UtcNow);
+                        memoryCache.Set(error.Message, DateTime.UtcNow, TimeSpan.FromMinutes(3));
                         // A Telegram failure is swallowed so the client still gets its error
                         // response.
                         try
@@ -128,7 +128,7 @@ public class ErrorHandlerMiddleware : IMiddleware
                         {
                             await botClient.SendMessage(myChatId,
                                     errorMessage);
-                            memoryCache.Set(error.Message, DateTime.UtcNow);
+                            memoryCache.Set(error.Message, DateTime.UtcNow, TimeSpan.FromMinutes(3));
                         }
                     }
                     catch (Exception)
@@ -178,7 +178,7 @@ public class ErrorHandlerMiddleware : IMiddleware
                         objectValue = memoryCache.Get(error.Message);
                         if (objectValue == null)
                         {
-                            memoryCache.Set(error.Message, DateTime.UtcNow);
+                            memoryCache.Set(error.Message, DateTime.UtcNow, TimeSpan.FromMinutes(3));
                             await botClient.SendMessage(myChatId,
                                 generateCurl);
                             break;
@@ -188,7 +188,7 @@ public class ErrorHandlerMiddleware : IMiddleware
                         if ((DateTime.UtcNow - dictionaryValue).TotalMinutes > 3)
                         {
                             await botClient.SendMessage(myChatId, generateCurl);
-                            memoryCache.Set(error.Message, DateTime.UtcNow);
+                            memoryCache.Set(error.Message, DateTime.UtcNow, TimeSpan.FromMinutes(3));
                         }
                     }
                     catch (Exception)
