@@ -25,7 +25,7 @@ namespace SelviVo.Controllers.Dashboard
             OrderLogSort orderLogSort = OrderLogSort.PayDate)
         {
             
-            return Ok(await orderRepository.GetLogByYearAsync2(year, search, pageSize, pageNum, categoryId, orderLogSort, isAsc));
+            return Ok(await orderRepository.GetLogByYearAsync(year, search, pageSize, pageNum, categoryId, orderLogSort, isAsc));
         }
 
         [HttpGet]
@@ -34,7 +34,7 @@ namespace SelviVo.Controllers.Dashboard
             OrderLogSort orderLogSort = OrderLogSort.PayDate)
         {
 
-            return Ok(await orderRepository.GetLogByYearAsync2(year, search, pageSize, pageNum, categoryId, orderLogSort, isAsc));
+            return Ok(await orderRepository.GetLogByYearAsync(year, search, pageSize, pageNum, categoryId, orderLogSort, isAsc));
         }
         
         [HttpGet]

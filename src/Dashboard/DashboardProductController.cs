@@ -100,13 +100,13 @@ namespace SelviVo.Controllers.Dashboard
             return Ok(res);
         }
         /// <summary>
-        /// The repository method here returns synchronously despite its Async suffix, so the action
-        /// is not async and must not await it.
+        /// The repository method here returns synchronously, so the action is not async and must not
+        /// await it.
         /// </summary>
         [HttpGet]
         public IActionResult ExportProductGuideImportExcelFile()
         {
-            var (file, stream) = productRepo.ExportProductGuideImportExcelFileAsync();
+            var (file, stream) = productRepo.ExportProductGuideImportExcelFile();
 
             return File(stream, file.ContentType, file.FileName);
         }

@@ -31,7 +31,7 @@ namespace SelviVo.Controllers.Website
 		[HttpGet]
 		public async Task<IActionResult> GetCurrentNormalUser()
 		{
-			var result = await userRepository.GetCureentNormalUser();
+			var result = await userRepository.GetCurrentNormalUser();
 
 			return Ok(result);
 		}

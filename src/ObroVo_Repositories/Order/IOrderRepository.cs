@@ -15,6 +15,6 @@ public interface IOrderRepository
 	Task<(FileDto file, MemoryStream stream)> ExportOrderToExcelFileAsync(Guid orderId, string? password);
 	Task ResendOrderPasswordAsync(Guid orderId);
 	Task<(FileDto file, MemoryStream stream)> ExportToExcelAsync(OrderStatus? orderStatus, string? search, DateTime? from, DateTime? to, double? fromTotalPrice, double? toTotalPrice, Guid? userId);
-	Task<CommonResponseDto<List<OrderLogDto>>> GetLogByYearAsync2(int year, string? search, int pageSize, int pageNum, Guid? categoryId, OrderLogSort orderLogSort, bool isAsc);
+	Task<CommonResponseDto<List<OrderLogDto>>> GetLogByYearAsync(int year, string? search, int pageSize, int pageNum, Guid? categoryId, OrderLogSort orderLogSort, bool isAsc);
 	Task<CommonResponseDto<List<UserDto>>> GetMostUserBuyAsync(int pageSize, int pageNum);
 }

@@ -135,7 +135,7 @@ public class OrderRepository(AppDbContext db, IHttpContextAccessor accessor, ICo
 		ExcelHelper.Export(await Filter(orderStatus, search, from, to, fromTotalPrice, toTotalPrice, userId).OrderByDescending(o => o.CreationDate)
 			.Select(ToDto).ToListAsync(), "Orders");
 
-	public async Task<CommonResponseDto<List<OrderLogDto>>> GetLogByYearAsync2(int year, string? search, int pageSize, int pageNum, Guid? categoryId,
+	public async Task<CommonResponseDto<List<OrderLogDto>>> GetLogByYearAsync(int year, string? search, int pageSize, int pageNum, Guid? categoryId,
 		OrderLogSort orderLogSort, bool isAsc)
 	{
 		var lines = db.OrderItems.Where(i => i.Order!.Status == OrderStatus.Accepted && i.Order.PayDate!.Value.Year == year)

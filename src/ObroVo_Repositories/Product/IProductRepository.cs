@@ -14,7 +14,7 @@ public interface IProductRepository
 	Task<CommonResponseDto<ProductDetailsDto>> GetAsync(Guid id);
 	Task AddToFavoriteAsync(Guid productId);
 	Task RemoveFromFavoriteAsync(Guid productId);
-	(FileDto file, MemoryStream stream) ExportProductGuideImportExcelFileAsync();
+	(FileDto file, MemoryStream stream) ExportProductGuideImportExcelFile();
 	Task<(FileDto file, MemoryStream stream)> ExportProductPlanGuideImportExcelFileAsync(string? search, IEnumerable<Guid>? categoryIds, double? fromPrice, double? toPrice, DateTime? from, DateTime? to);
 	Task<(FileDto file, MemoryStream stream)> ExportProductPlanFileByPlanIdAsync(Guid planId, string? search, IEnumerable<Guid>? categoryIds, double? fromOriginalPrice, double? toOriginalPrice, double? fromPlanPrice, double? toPlanPrice, DateTime? from, DateTime? to);
 	Task<(FileDto file, MemoryStream stream)> ExportProductItemAsync(Guid productExpireId);

@@ -154,7 +154,7 @@ public class ProductRepository(AppDbContext db, IWebHostEnvironment environment,
 		await db.SaveChangesAsync();
 	}
 
-	public (FileDto file, MemoryStream stream) ExportProductGuideImportExcelFileAsync() =>
+	public (FileDto file, MemoryStream stream) ExportProductGuideImportExcelFile() =>
 		ExcelHelper.Export(new[] { new { Code = "" } }.Take(0), "ProductItemsGuide");
 
 	public async Task<(FileDto file, MemoryStream stream)> ExportProductPlanGuideImportExcelFileAsync(string? search, IEnumerable<Guid>? categoryIds,

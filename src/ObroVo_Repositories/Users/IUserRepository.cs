@@ -3,7 +3,7 @@ namespace ObroVo_Repositories.Users;
 public interface IUserRepository
 {
 	Task<CommonResponseDto<UserDto>> GetCurrentCompany();
-	Task<CommonResponseDto<UserDto>> GetCureentNormalUser();
+	Task<CommonResponseDto<UserDto>> GetCurrentNormalUser();
 	Task<CommonResponseDto<List<UserDto>>> GetAllCompanies(int pageSize, int pageNum, string? search, CompanySort? companySort, bool? isAsc, List<AccountStatus> accountStatuses, DateTime? from, DateTime? to);
 	Task<CommonResponseDto<List<UserDto>>> GetAllNormalUsers(int pageSize, int pageNum, string? search, NormalUserSort? normalUserSort, bool? isAsc, List<AccountStatus> accountStatuses, DateTime? from, DateTime? to);
 	Task<CommonResponseDto<List<UserDto>>> GetAllUsers(string? search, int pageSize, int pageNum);

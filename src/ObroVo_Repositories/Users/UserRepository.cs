@@ -23,7 +23,7 @@ public class UserRepository(AppDbContext db, IHttpContextAccessor accessor, IStr
 
 	public Task<CommonResponseDto<UserDto>> GetCurrentCompany() => GetAsync(accessor.GetUserId(), UserRoleType.Company);
 
-	public Task<CommonResponseDto<UserDto>> GetCureentNormalUser() => GetAsync(accessor.GetUserId(), UserRoleType.NormalUser);
+	public Task<CommonResponseDto<UserDto>> GetCurrentNormalUser() => GetAsync(accessor.GetUserId(), UserRoleType.NormalUser);
 
 	public Task<CommonResponseDto<UserDto>> GetCompany(Guid id) => GetAsync(id, UserRoleType.Company);
 
