@@ -42,8 +42,7 @@ namespace SelviVo.Middleware
             }
 
 
-            var auth = context.Request.Headers.Authorization;
-            string token = auth.ToString();
+            string token = context.Request.Headers.Authorization.ToString();
 
             // Both a non-empty Authorization header and an authenticated user are required, so
             // authentication must already have run.
@@ -70,14 +69,14 @@ namespace SelviVo.Middleware
             #endregion Get Data from Token
 
 
-            var AuthenticationRepository = context.RequestServices.GetRequiredService<IAuthenticationRepository>();
-            var PermissionRepo = context.RequestServices.GetRequiredService<IPermissionRepo>();
+            var authenticationRepository = context.RequestServices.GetRequiredService<IAuthenticationRepository>();
+            var permissionRepo = context.RequestServices.GetRequiredService<IPermissionRepo>();
 
             // Only normal users and companies are checked against the account active flag here;
             // employees are checked separately below.
             if (userRole == UserRoleType.NormalUser.ToString() || userRole == UserRoleType.Company.ToString())
             {
-                var isActive = await AuthenticationRepository.CheckIfUserActiveAsync(userId);
+                var isActive = await authenticationRepository.CheckIfUserActiveAsync(userId);
                 if (!isActive)
                 {
                     throw new AccessViolationException(sharedLocalizer[ErrorMessages.UserInActive]);
@@ -98,7 +97,7 @@ namespace SelviVo.Middleware
                 // A session id that is not a Guid throws a format error instead of an access
                 // error.
                 var sessionIdGuid = Guid.Parse(sessionId);
-                var isSignIn = await AuthenticationRepository.CheckIfUserSignInAsync(sessionIdGuid);
+                var isSignIn = await authenticationRepository.CheckIfUserSignInAsync(sessionIdGuid);
                 if (!isSignIn)
                 {
                     throw new AccessViolationException(sharedLocalizer[ErrorMessages.SessionEnd]);
@@ -107,7 +106,7 @@ namespace SelviVo.Middleware
 
             if (userRole == UserRoleType.Employee.ToString())
             {
-                var isActive = await PermissionRepo.CheckIfEmployeeActiveAsync(userId);
+                var isActive = await permissionRepo.CheckIfEmployeeActiveAsync(userId);
                 if (!isActive)
                 {
                     throw new AccessViolationException(sharedLocalizer[ErrorMessages.UserInActive]);
@@ -145,7 +144,7 @@ namespace SelviVo.Middleware
                         // all. Example: one role with HasOrder and another with HasPlan grants
                         // both areas. No roles leaves every flag false.
                         var roleDto = new ObroVo_DTO.Permission.RoleDto();
-                        var response = await PermissionRepo.GetEmployeeRoleAsync(userId);
+                        var response = await permissionRepo.GetEmployeeRoleAsync(userId);
                         foreach (var item in response.Data!)
                         {
                             roleDto.HasLog |= item.HasLog;

@@ -17,12 +17,12 @@ namespace SelviVo.Middleware;
 /// </summary>
 public class ErrorHandlerMiddleware : IMiddleware
 {
-    private readonly Microsoft.Extensions.Caching.Memory.IMemoryCache memoryCache;
+    private readonly IMemoryCache memoryCache;
     private readonly ITelegramBotClient botClient;
     private readonly IStringLocalizer<SharedResource> sharedLocalizer;
     private readonly string myChatId = "123456789";
 
-    public ErrorHandlerMiddleware(IConfiguration configuration, IStringLocalizer<SharedResource> sharedLocalizer, Microsoft.Extensions.Caching.Memory.IMemoryCache memoryCache)
+    public ErrorHandlerMiddleware(IConfiguration configuration, IStringLocalizer<SharedResource> sharedLocalizer, IMemoryCache memoryCache)
     {
         botClient = new TelegramBotClient(new TelegramBotClientOptions(configuration.GetSection("ExceptionBotToken").Value!, configuration.GetSection("ExceptionBotUrl").Value));
         this.sharedLocalizer = sharedLocalizer;
@@ -41,7 +41,7 @@ public class ErrorHandlerMiddleware : IMiddleware
         catch (Exception error)
         {
             // Holds the time this message was last reported, read from the cache.
-            object? objectValue = null;
+            object? cachedValue = null;
 
             var response = context.Response;
             response.ContentType = MediaTypeNames.Application.Json;
@@ -98,8 +98,8 @@ public class ErrorHandlerMiddleware : IMiddleware
 
                     // The cache key is the exception message, so identical messages share one
                     // throttle entry.
-                    objectValue =memoryCache.Get(error.Message);
-                    if (objectValue == null)
+                    cachedValue =memoryCache.Get(error.Message);
+                    if (cachedValue == null)
                     {
                         // The entry expires after 3 minutes and is renewed after each later
                         // send, so a repeat of the message is sent at most once in 3 minutes.
@@ -123,8 +123,8 @@ public class ErrorHandlerMiddleware : IMiddleware
                         // The cached value is a DateTime and is parsed back from its string form.
                         // Example: stored 10:00, error at 10:04 gives 4 minutes, more than 3, so
                         // it is sent.
-                        var dictionaryValue = DateTime.Parse(objectValue.ToString()!);
-                        if ((DateTime.UtcNow - dictionaryValue).TotalMinutes > 3)
+                        var lastSent = DateTime.Parse(cachedValue.ToString()!);
+                        if ((DateTime.UtcNow - lastSent).TotalMinutes > 3)
                         {
                             await botClient.SendMessage(myChatId,
                                     errorMessage);
@@ -156,13 +156,13 @@ public class ErrorHandlerMiddleware : IMiddleware
                         errorMessage.Append($"{result.ElementAt(i)} \n");
                     }
 
-                    var result1 = errorMessage.Append($"Reason: {error.Source}").ToString();
+                    var summary = errorMessage.Append($"Reason: {error.Source}").ToString();
                     try
                     {
                         // The summary is sent on every unexpected error; only the curl message
                         // below is throttled.
                         await botClient.SendMessage(myChatId,
-                            result1);
+                            summary);
                     }
                     catch (Exception)
                     {
@@ -173,21 +173,21 @@ public class ErrorHandlerMiddleware : IMiddleware
                     {
                         // Rebuilds the request as a curl command, which reads the body buffered
                         // above.
-                        var generateCurl = await context.Request.GenerateCurl();
+                        var curl = await context.Request.GenerateCurl();
 
-                        objectValue = memoryCache.Get(error.Message);
-                        if (objectValue == null)
+                        cachedValue = memoryCache.Get(error.Message);
+                        if (cachedValue == null)
                         {
                             memoryCache.Set(error.Message, DateTime.UtcNow, TimeSpan.FromMinutes(3));
                             await botClient.SendMessage(myChatId,
-                                generateCurl);
+                                curl);
                             break;
                         }
 
-                        var dictionaryValue = DateTime.Parse(objectValue.ToString()!);
-                        if ((DateTime.UtcNow - dictionaryValue).TotalMinutes > 3)
+                        var lastSent = DateTime.Parse(cachedValue.ToString()!);
+                        if ((DateTime.UtcNow - lastSent).TotalMinutes > 3)
                         {
-                            await botClient.SendMessage(myChatId, generateCurl);
+                            await botClient.SendMessage(myChatId, curl);
                             memoryCache.Set(error.Message, DateTime.UtcNow, TimeSpan.FromMinutes(3));
                         }
                     }
