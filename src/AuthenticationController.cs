@@ -24,7 +24,7 @@ namespace SelviVo.Controllers
         {
             var result = await repo.SignUpSuperAdmin(formDto);
 
-            return result.Succeeded ? StatusCode(200) : BadRequest(result);
+            return result.Succeeded ? StatusCode(StatusCodes.Status200OK) : BadRequest(result);
         }
 
         [HttpPost]
@@ -32,7 +32,7 @@ namespace SelviVo.Controllers
         {
             var result = await repo.SignUpNormalUser(formDto);
 
-            return result.Succeeded ? StatusCode(200) : BadRequest(result);
+            return result.Succeeded ? StatusCode(StatusCodes.Status200OK) : BadRequest(result);
         }
 
         [HttpPost]
@@ -40,7 +40,7 @@ namespace SelviVo.Controllers
         {
             var result = await repo.SignUpCompany(formDto);
 
-            return result.Succeeded ? StatusCode(200) : BadRequest(result);
+            return result.Succeeded ? StatusCode(StatusCodes.Status200OK) : BadRequest(result);
         }
 
         [HttpPost]

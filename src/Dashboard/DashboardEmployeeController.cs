@@ -107,16 +107,14 @@ namespace SelviVo.Controllers.Dashboard
         [AllowAnonymous]
         public async Task<IActionResult> GetEmployeeRole()
         {
-            var dtoArr = await permissionRepo.GetEmployeeRoleAsync();
-            return Ok(dtoArr);
+            return Ok(await permissionRepo.GetEmployeeRoleAsync());
         }
         [HttpGet]
         [Produces(typeof(CommonResponseDto<EmployeeDto>))]
         [AllowAnonymous]
         public async Task<IActionResult> GetCurrentUserInfo()
         {
-            var dtoArr = await permissionRepo.GetCurrentUserInfoAsync();
-            return Ok(dtoArr);
+            return Ok(await permissionRepo.GetCurrentUserInfoAsync());
         }
 
 
